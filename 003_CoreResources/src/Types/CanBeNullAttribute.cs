@@ -1,0 +1,11 @@
+using System;
+
+namespace Core.Types
+{
+    /// <summary>
+    /// Marks a value that may be null.
+    /// </summary>
+    public sealed class CanBeNullAttribute : Attribute
+    {
+    }
+}

@@ -1,0 +1,64 @@
+using System;
+using System.ComponentModel;
+using System.Globalization;
+
+namespace Core.Types
+{
+    /// <summary>
+    /// A decimal fixed to 2 places; a value is rounded half away from zero when it is made. As
+    /// text it is written and read in the invariant culture.
+    /// </summary>
+    [Serializable]
+    [TypeConverter(typeof(FixedDecimalTypeConverter))]
+    public struct Decimal2 : IEquatable<Decimal2>
+    {
+        private const int Places = 2;
+
+        private readonly decimal value;
+
+        public Decimal2(decimal value)
+        {
+            this.value = Math.Round(value, Places, MidpointRounding.AwayFromZero);
+        }
+
+        public static explicit operator Decimal2(decimal value)
+        {
+            return new Decimal2(value);
+        }
+
+        public static implicit operator decimal(Decimal2 value)
+        {
+            return value.value;
+        }
+
+        public static bool operator ==(Decimal2 left, Decimal2 right)
+        {
+            return left.value == right.value;
+        }
+
+        public static bool operator !=(Decimal2 left, Decimal2 right)
+        {
+            return left.value != right.value;
+        }
+
+        public bool Equals(Decimal2 other)
+        {
+            return value == other.value;
+        }
+
+        public override bool Equals(object obj)
+        {
+            return obj is Decimal2 && Equals((Decimal2)obj);
+        }
+
+        public override int GetHashCode()
+        {
+            return value.GetHashCode();
+        }
+
+        public override string ToString()
+        {
+            return value.ToString("F" + Places, CultureInfo.InvariantCulture);
+        }
+    }
+}
