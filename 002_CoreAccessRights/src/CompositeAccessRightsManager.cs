@@ -38,7 +38,7 @@ namespace Core.AccessRights
             {
                 try
                 {
-                    return managers[i].HasRight(right);
+                    return managers[i].HasRight(right, additionalVerificationParams);
                 }
                 catch (SecurityException)
                 {
@@ -46,7 +46,7 @@ namespace Core.AccessRights
                     continue;
                 }
             }
-            return managers[managers.Length - 1].HasRight(right);
+            return managers[managers.Length - 1].HasRight(right, additionalVerificationParams);
         }
     }
 }
