@@ -128,13 +128,9 @@ namespace Core.Networking.OpenSsl
       {
         // The raw socket handle is narrowed to int for the native call; on 64-bit the handle value
         // must fit in 32 bits.
-        using (var secureStream =
-                 new OpenSslStream(sslContext.GetSslSocketStream((int) socket.Handle)))
-        {
-          // OnHandleConnection runs synchronously inside the using block, so the stream is
-          // disposed as soon as it returns; any work it hands to another thread must finish first.
-          OnHandleConnection(secureStream);
-        }
+        var secureStream = new OpenSslStream(sslContext.GetSslSocketStream((int) socket.Handle));
+        // The handler owns the stream from here and disposes it, possibly on another thread.
+        OnHandleConnection(secureStream);
       }
       catch (OpenSslAlertException e)
       {

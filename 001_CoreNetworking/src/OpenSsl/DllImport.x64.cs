@@ -160,9 +160,9 @@ namespace Core.Networking.OpenSsl
     /// </summary>
     public void OpenSslContextSetPasswordForPrivateKey(System.IntPtr sslContext, string password)
     {
-      // The byte array has no trailing zero byte, so the native side gets no terminator from this
-      // buffer; a null password throws in GetBytes before any pinning.
-      GCHandle pinPass = GCHandle.Alloc(Encoding.UTF8.GetBytes(password), GCHandleType.Pinned);
+      // A trailing zero byte ends the text, since the native side gets no length; a null password
+      // throws before any pinning.
+      GCHandle pinPass = GCHandle.Alloc(Encoding.UTF8.GetBytes(password + "\0"), GCHandleType.Pinned);
       System.IntPtr ptrPass = pinPass.AddrOfPinnedObject();
       ossl_SetPasswordForPrivateKey(sslContext, ptrPass);
       // The buffer is unpinned right after the call, so native code must copy the password rather

@@ -145,12 +145,12 @@ namespace Core.Networking.OpenSsl
     }
 
     /// <summary>
-    /// The password is handed over as a raw pointer to UTF-8 bytes. No terminating zero is
-    /// appended, so the native side receives no length and no end marker.
+    /// The password is handed over as a raw pointer to UTF-8 bytes, ended by a zero byte since the
+    /// native side receives no length.
     /// </summary>
     public void OpenSslContextSetPasswordForPrivateKey(IntPtr sslContext, string password)
     {
-      var dataBytes = Encoding.UTF8.GetBytes(password);
+      var dataBytes = Encoding.UTF8.GetBytes(password + "\0");
       // Pinning keeps the array fixed in place so the pointer stays valid for the native call. The
       // pin is released right after the call returns.
       var handle = GCHandle.Alloc(dataBytes, GCHandleType.Pinned);
