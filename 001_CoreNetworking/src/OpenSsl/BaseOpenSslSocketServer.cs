@@ -103,7 +103,7 @@ namespace Core.Networking.OpenSsl
         // Get the socket that handles the client request. 
         socket = listener.EndAcceptSocket(iar);
       }
-      catch (SocketException e)
+      catch (SocketException e) when (e.SocketErrorCode != SocketError.OperationAborted)
       {
         Log.Instance.LogWarning("[BaseOpenSslSocketServer:EndAcceptSocket]: {0}", e.Message);
         // A failed accept still re-arms the listener so one bad client does not end the accept
@@ -111,10 +111,11 @@ namespace Core.Networking.OpenSsl
         listener.BeginAcceptSocket(OnConnectionHandler, null);
         return;
       }
-      catch (ObjectDisposedException)
+      catch (Exception e) when (e is ObjectDisposedException || e is SocketException)
       {
-        // Listener.Stop() disposes the socket and completes the pending accept this way; returning
-        // without re-arming is what ends the loop.
+        // Listener.Stop() disposes the socket and completes the pending accept this way (on .NET
+        // Core as a SocketException with OperationAborted); returning without re-arming is what
+        // ends the loop.
         return;
       }
      
