@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -92,7 +93,8 @@ namespace Core.Networking.Servers
 				return null;
 			}
 
-			var headers = new Dictionary<string, string>();
+			// Names keep their received spelling and are looked up in any letter case.
+			var headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 			for (int i = 1; i < lines.Length; i++)
 			{
 				int colon = lines[i].IndexOf(':');
@@ -103,12 +105,15 @@ namespace Core.Networking.Servers
 				headers[lines[i].Substring(0, colon).Trim()] = lines[i].Substring(colon + 1).Trim();
 			}
 
-			int contentLength;
-			if (!int.TryParse(FindHeader(headers, "Content-Length") ?? "0", NumberStyles.None, CultureInfo.InvariantCulture, out contentLength))
+			string contentLengthText;
+			string expect;
+			int contentLength = 0;
+			if (headers.TryGetValue("Content-Length", out contentLengthText)
+				&& !int.TryParse(contentLengthText, NumberStyles.None, CultureInfo.InvariantCulture, out contentLength))
 			{
 				return null;
 			}
-			if (string.Equals(FindHeader(headers, "Expect"), "100-continue", StringComparison.OrdinalIgnoreCase))
+			if (headers.TryGetValue("Expect", out expect) && string.Equals(expect, "100-continue", StringComparison.OrdinalIgnoreCase))
 			{
 				byte[] continueLine = Encoding.ASCII.GetBytes("HTTP/1.1 100 Continue\r\n\r\n");
 				stream.Write(continueLine, 0, continueLine.Length);
@@ -142,18 +147,6 @@ namespace Core.Networking.Servers
 			return -1;
 		}
 
-		private static string FindHeader(Dictionary<string, string> headers, string name)
-		{
-			foreach (KeyValuePair<string, string> header in headers)
-			{
-				if (string.Equals(header.Key, name, StringComparison.OrdinalIgnoreCase))
-				{
-					return header.Value;
-				}
-			}
-			return null;
-		}
-
 		/// <summary>
 		/// Writes the status line, the headers (with Content-Length when the response has none) and
 		/// the body read from DataStream, which is then closed; returns the body.
@@ -174,7 +167,7 @@ namespace Core.Networking.Servers
 			{
 				response.Headers = new Dictionary<string, string>();
 			}
-			if (FindHeader(response.Headers, "Content-Length") == null)
+			if (!response.Headers.Keys.Any(k => string.Equals(k, "Content-Length", StringComparison.OrdinalIgnoreCase)))
 			{
 				response.Headers["Content-Length"] = body.Length.ToString(CultureInfo.InvariantCulture);
 			}
