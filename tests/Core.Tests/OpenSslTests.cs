@@ -43,6 +43,11 @@ namespace Core.Tests
             {
                 Assert.True(server.LoadCertificate(File("server.crt"), File("server.key")));
                 Assert.Equal("hello", Echo(server, client, "hello"));
+                using (var trusting = new OpenSslClientContext())
+                {
+                    Assert.True(trusting.AddTrustedCaCert(System.IO.File.ReadAllBytes(File("ca.crt"))));
+                    Assert.Equal("trusted", Echo(server, trusting, "trusted"));
+                }
 
                 int port = TestNetwork.FreePort();
                 var blockingServer = new OpenSslBlockingServer(server, port);

@@ -53,6 +53,9 @@ namespace Core.Tests
         [RestGetMethod(Path = "price", JsonDecimalFormat = JsonDecimalFormat.LegacyAsStringValue)]
         Priced Price(Decimal2 amount);
 
+        [RestGetMethod(Path = "price/numeric")]
+        Priced NumericPrice(Decimal2 amount);
+
         [RestGetMethod]
         byte[] Bytes();
 
@@ -105,6 +108,11 @@ namespace Core.Tests
         }
 
         public Priced Price(Decimal2 amount)
+        {
+            return new Priced { Amount = amount };
+        }
+
+        public Priced NumericPrice(Decimal2 amount)
         {
             return new Priced { Amount = amount };
         }
@@ -231,6 +239,9 @@ namespace Core.Tests
             Assert.Equal((Decimal2)12.5m, shop.Price((Decimal2)12.5m).Amount);
             string raw = TestNetwork.Within(() => new HttpClient().GetStringAsync(server.Uri + "/shop/price?amount=12.5").Result);
             Assert.Contains("\"Amount\":\"12.50\"", raw);
+            Assert.Equal((Decimal2)0.5m, shop.NumericPrice((Decimal2)0.5m).Amount);
+            raw = TestNetwork.Within(() => new HttpClient().GetStringAsync(server.Uri + "/shop/price/numeric?amount=12.5").Result);
+            Assert.Equal("{\"Amount\":12.50,\"Discount\":null}", raw);
 
             var gzipParams = new RestServiceClientCreatorParams { Compression = CompressionAlgorithm.Gzip };
             var gzipShop = new RestServiceClientCreator().Create<IShopService>(server.Uri, gzipParams);

@@ -14,11 +14,16 @@ namespace Core.Types
     {
         private const int Places = 2;
 
+        /// <summary>
+        /// Zero with the scale of Places; adding it gives a value exactly Places decimals.
+        /// </summary>
+        private static readonly decimal ScaledZero = new decimal(0, 0, 0, false, Places);
+
         private readonly decimal value;
 
         public Decimal2(decimal value)
         {
-            this.value = Math.Round(value, Places, MidpointRounding.AwayFromZero);
+            this.value = Math.Round(value, Places, MidpointRounding.AwayFromZero) + ScaledZero;
         }
 
         public static explicit operator Decimal2(decimal value)

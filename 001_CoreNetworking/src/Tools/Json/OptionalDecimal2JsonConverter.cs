@@ -1,29 +1,16 @@
 namespace Core.Tools.Json
 {
-  using System;
   using Core.Types;
-  using Newtonsoft.Json;
 
-  /// <summary>
-  /// Writes a Decimal2? as a JSON number or null; reads it from a number, a string or null.
-  /// </summary>
-  public class OptionalDecimal2JsonConverter : JsonConverter<Decimal2?>
+  public class OptionalDecimal2JsonConverter : FixedDecimalJsonConverter<Decimal2?>
   {
-    public override void WriteJson(JsonWriter writer, Decimal2? value, JsonSerializer serializer)
+    protected override decimal? ToDecimal(Decimal2? value)
     {
-      if (value.HasValue)
-      {
-        writer.WriteValue((decimal)value.Value);
-      }
-      else
-      {
-        writer.WriteNull();
-      }
+      return value;
     }
 
-    public override Decimal2? ReadJson(JsonReader reader, Type objectType, Decimal2? existingValue, bool hasExistingValue, JsonSerializer serializer)
+    protected override Decimal2? FromDecimal(decimal? value)
     {
-      decimal? value = JsonDecimalReader.Read(reader);
       return value.HasValue ? (Decimal2)value.Value : (Decimal2?)null;
     }
   }

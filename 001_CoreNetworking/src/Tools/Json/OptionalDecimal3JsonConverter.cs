@@ -1,29 +1,16 @@
 namespace Core.Tools.Json
 {
-  using System;
   using Core.Types;
-  using Newtonsoft.Json;
 
-  /// <summary>
-  /// Writes a Decimal3? as a JSON number or null; reads it from a number, a string or null.
-  /// </summary>
-  public class OptionalDecimal3JsonConverter : JsonConverter<Decimal3?>
+  public class OptionalDecimal3JsonConverter : FixedDecimalJsonConverter<Decimal3?>
   {
-    public override void WriteJson(JsonWriter writer, Decimal3? value, JsonSerializer serializer)
+    protected override decimal? ToDecimal(Decimal3? value)
     {
-      if (value.HasValue)
-      {
-        writer.WriteValue((decimal)value.Value);
-      }
-      else
-      {
-        writer.WriteNull();
-      }
+      return value;
     }
 
-    public override Decimal3? ReadJson(JsonReader reader, Type objectType, Decimal3? existingValue, bool hasExistingValue, JsonSerializer serializer)
+    protected override Decimal3? FromDecimal(decimal? value)
     {
-      decimal? value = JsonDecimalReader.Read(reader);
       return value.HasValue ? (Decimal3)value.Value : (Decimal3?)null;
     }
   }
