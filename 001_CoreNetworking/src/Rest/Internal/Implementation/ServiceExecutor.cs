@@ -1,11 +1,9 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Net;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
-using System.Text;
 using System.Text.RegularExpressions;
 using System.Web;
 using Core.Networking.Rest.Internal.Entities;
@@ -50,9 +48,9 @@ namespace Core.Networking.Rest.Internal.Implementation
 			WebMessageFormat resultFormat = attribute.ResponseFormat;
 			try
 			{
-				var pathMatch = new PathMatcherResult(_pathExpression.Match(PathPart(callPath)));
-				int queryStart = callPath.IndexOf('?');
-				var query = HttpUtility.ParseQueryString(queryStart < 0 ? string.Empty : callPath.Substring(queryStart));
+				string path = PathPart(callPath);
+				var pathMatch = new PathMatcherResult(_pathExpression.Match(path));
+				var query = HttpUtility.ParseQueryString(callPath.Substring(path.Length));
 				object body = _methodCallInfo.BodyParamType == null ? null : ReadBody(request);
 				var arguments = new object[_methodCallInfo.Parameters.Length];
 				foreach (RestCallParameter parameter in _methodCallInfo.Parameters)
