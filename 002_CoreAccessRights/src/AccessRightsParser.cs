@@ -34,7 +34,7 @@ namespace Core.AccessRights
             }
             catch (Exception e)
             {
-                Log.Instance.LogError(EnglishResources.GetString("Core.AccessRights.Tools.XmlError", e.Message));
+                XmlTools.Report(e.Message);
                 result = AccessRightsParsingResult.Error;
                 return new AccessVerifiersHolder();
             }

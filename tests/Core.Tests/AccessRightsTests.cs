@@ -66,7 +66,8 @@ namespace Core.Tests
             Log.Instance.AddLogger(log);
             try
             {
-                foreach (string bad in new[] { "not base64!", Convert.ToBase64String(Encoding.UTF8.GetBytes(Rules)), Pack("<Other/>") })
+                foreach (string bad in new[] { "not base64!", Convert.ToBase64String(Encoding.UTF8.GetBytes(Rules)), Pack("<Other/>"),
+                    Pack("<UserRights><AccessRight id='Open'><Verifier id='RegExpStringVerifier'><Param id='1'><Expression>Code</Expression></Param><Param id='2'><Constant>([</Constant></Param></Verifier></AccessRight></UserRights>") })
                 {
                     AccessVerifiersHolder holder = AccessRightsParser.ReadCompressedXml(bad, out result);
                     Assert.Equal(AccessRightsParsingResult.Error, result);
