@@ -71,6 +71,9 @@ namespace Core.Tests
     {
         [RestGetMethod(Path = "nothing/here")]
         string Unknown();
+
+        [RestGetMethod(Path = "items/{id}")]
+        Item GetItem([RestRouteFixedParam] string id);
     }
 
     public class ShopService : IShopService
@@ -99,6 +102,7 @@ namespace Core.Tests
 
         public Item EchoXml(Item item)
         {
+            if (item.Id < 0) throw new InvalidOperationException("Negative id");
             return new Item { Id = item.Id * 2, Name = item.Name };
         }
 
@@ -259,6 +263,11 @@ namespace Core.Tests
             RestServiceException unknown = Assert.Throws<RestServiceException>(() => more.Unknown());
             Assert.Equal(HttpStatusCode.BadRequest, unknown.HttpStatusCode);
             Assert.Equal("Method not found or wrong parameters", unknown.Message);
+            Assert.Equal(HttpStatusCode.BadRequest, Assert.Throws<RestServiceException>(() => more.GetItem("seven")).HttpStatusCode);
+
+            RestServiceException xmlFailure = Assert.Throws<RestServiceException>(() => shop.EchoXml(new Item { Id = -1 }));
+            Assert.Equal(HttpStatusCode.InternalServerError, xmlFailure.HttpStatusCode);
+            Assert.Equal("Negative id", xmlFailure.Message);
 
             var impatient = new RestServiceClientCreator().Create<IShopService>(server.Uri, new RestServiceClientCreatorParams { Timeout = 300 });
             Assert.Throws<WebException>(() => impatient.Slow());

@@ -5,8 +5,9 @@ using Newtonsoft.Json;
 namespace Core.Networking.Rest
 {
     /// <summary>
-    /// The error body a REST server writes and the client reads back, in JSON: the message and
-    /// further named entries, such as the exception type or the details of an inner exception.
+    /// The error body a REST server writes and the client reads back, in the method's response
+    /// format: the message and, in JSON only, further named entries, such as the exception type or
+    /// the details of an inner exception.
     /// </summary>
     [Serializable]
     public class RestServiceExceptionDetails

@@ -15,8 +15,9 @@ namespace Core.Networking.Rest.Internal.Implementation
 {
 	/// <summary>
 	/// Runs one service method for the calls whose path matches the method's path, with its
-	/// {name} parts as route values. A RestServiceException answers with its status and details,
-	/// any other exception with 500 and details; error details are always JSON.
+	/// {name} parts as route values. A value that can't be bound answers with 400, a
+	/// RestServiceException with its status and details, any other exception with 500 and details;
+	/// error details are written in the method's response format, in which the client reads them.
 	/// </summary>
 	internal class ServiceExecutor : IServiceExecutor
 	{
@@ -45,17 +46,23 @@ namespace Core.Networking.Rest.Internal.Implementation
 			object result;
 			HttpStatusCode status = HttpStatusCode.OK;
 			string statusPhrase = null;
-			WebMessageFormat resultFormat = attribute.ResponseFormat;
 			try
 			{
 				string path = PathPart(callPath);
 				var pathMatch = new PathMatcherResult(_pathExpression.Match(path));
 				var query = HttpUtility.ParseQueryString(callPath.Substring(path.Length));
-				object body = _methodCallInfo.BodyParamType == null ? null : ReadBody(request);
 				var arguments = new object[_methodCallInfo.Parameters.Length];
-				foreach (RestCallParameter parameter in _methodCallInfo.Parameters)
+				try
 				{
-					arguments[parameter.MethodParameterCallIndex] = parameter.CreateInvokeParameter(callPath, pathMatch, query, body);
+					object body = _methodCallInfo.BodyParamType == null ? null : ReadBody(request);
+					foreach (RestCallParameter parameter in _methodCallInfo.Parameters)
+					{
+						arguments[parameter.MethodParameterCallIndex] = parameter.CreateInvokeParameter(callPath, pathMatch, query, body);
+					}
+				}
+				catch (Exception e) when (!(e is RestServiceException))
+				{
+					throw new RestServiceException(e.Message, e, HttpStatusCode.BadRequest);
 				}
 
 				if (serviceDesc.Observer != null)
@@ -77,17 +84,15 @@ namespace Core.Networking.Rest.Internal.Implementation
 				result = e;
 				status = e.HttpStatusCode;
 				statusPhrase = e.HttpStatusPhrase;
-				resultFormat = WebMessageFormat.ForceJson;
 			}
 			catch (Exception e)
 			{
 				Log.Instance.LogError("[ServiceExecutor:Execute] {0} {1}: {2}", serviceDesc.Name, callPath, e);
 				result = new RestServiceException(e.Message, e);
 				status = HttpStatusCode.InternalServerError;
-				resultFormat = WebMessageFormat.ForceJson;
 			}
 
-			responseProducer.ProduceResponse(request, new RestServiceResult(result, resultFormat, attribute.JsonDateTimeFormat,
+			responseProducer.ProduceResponse(request, new RestServiceResult(result, attribute.ResponseFormat, attribute.JsonDateTimeFormat,
 				attribute.JsonDecimalFormat, attribute.JsonNullValueHandling, status, statusPhrase), ref httpResponse);
 			if (serviceDesc.Observer != null)
 			{
