@@ -4,7 +4,8 @@
  * declarations in DllImport.x64.cs and their callers. Built by gcc as libOpenSslBindings64.so.
  *
  * A context is an SSL_CTX. A stream is an SSL BIO: on the client an SSL BIO over a connect BIO,
- * on the server an SSL BIO over an accepted socket whose descriptor stays owned by .NET.
+ * on the server an SSL BIO over an accepted socket whose descriptor it owns from then on: the
+ * read BIO closes it when the stream is freed, the write BIO leaves it, so it is closed once.
  * A bool is a 4-byte int; PEM data comes as a pointer with no length and is read up to the end
  * marker of its first block.
  */
@@ -186,7 +187,7 @@ void *ossl_GetSslSocketStream(SSL_CTX *ctx, int socket)
     SSL *ssl = SSL_new(ctx);
     if (ssl == NULL)
         return NULL;
-    SSL_set_bio(ssl, BIO_new_socket(socket, BIO_NOCLOSE), BIO_new_socket(socket, BIO_NOCLOSE));
+    SSL_set_bio(ssl, BIO_new_socket(socket, BIO_CLOSE), BIO_new_socket(socket, BIO_NOCLOSE));
     if (SSL_accept(ssl) != 1)
     {
         SSL_free(ssl);

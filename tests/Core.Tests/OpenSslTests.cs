@@ -1,6 +1,8 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Net.Security;
+using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
@@ -61,7 +63,22 @@ namespace Core.Tests
                         {
                             Assert.True(accepted.SetReceiveTimeout(5000));
                             Assert.Equal("ping", Read(accepted, 4));
+                            GC.Collect();
+                            GC.WaitForPendingFinalizers();
+                            Write(accepted, "pong");
+                            Assert.Equal("pong", Read(stream, 4));
                         }
+                    }
+
+                    // Disposing the server's stream closes the connection, seen under TLS.
+                    using (var tcp = new TcpClient("127.0.0.1", port))
+                    using (var tls = new SslStream(tcp.GetStream(), false, (sender, certificate, chain, errors) => true))
+                    {
+                        tls.AuthenticateAsClient("localhost");
+                        TestNetwork.Within(() => blockingServer.GetConnection()).Dispose();
+                        Assert.Equal(0, tls.Read(new byte[1], 0, 1));
+                        Assert.True(tcp.Client.Poll(5000000, SelectMode.SelectRead));
+                        Assert.Equal(0, tcp.Client.Receive(new byte[1]));
                     }
                 }
                 finally

@@ -128,8 +128,10 @@ namespace Core.Networking.OpenSsl
       try
       {
         // The raw socket handle is narrowed to int for the native call; on 64-bit the handle value
-        // must fit in 32 bits.
+        // must fit in 32 bits. The native stream owns the descriptor from here and closes it, so
+        // the Socket must no longer close it when it is collected.
         var secureStream = new OpenSslStream(sslContext.GetSslSocketStream((int) socket.Handle));
+        socket.SafeHandle.SetHandleAsInvalid();
         // The handler owns the stream from here and disposes it, possibly on another thread.
         OnHandleConnection(secureStream);
       }
