@@ -6,6 +6,7 @@
  * A context is an SSL_CTX. A stream is an SSL BIO: on the client an SSL BIO over a connect BIO,
  * on the server an SSL BIO over an accepted socket whose descriptor it owns from then on: the
  * read BIO closes it when the stream is freed, the write BIO leaves it, so it is closed once.
+ * When the server's handshake fails, the descriptor is closed and no stream is returned.
  * A bool is a 4-byte int; PEM data comes as a pointer with no length and is read up to the end
  * marker of its first block.
  */
@@ -15,6 +16,7 @@
 #include <string.h>
 #include <sys/socket.h>
 #include <sys/time.h>
+#include <unistd.h>
 #include <openssl/err.h>
 #include <openssl/pem.h>
 #include <openssl/ssl.h>
@@ -186,7 +188,10 @@ void *ossl_GetSslSocketStream(SSL_CTX *ctx, int socket)
 {
     SSL *ssl = SSL_new(ctx);
     if (ssl == NULL)
+    {
+        close(socket);
         return NULL;
+    }
     SSL_set_bio(ssl, BIO_new_socket(socket, BIO_CLOSE), BIO_new_socket(socket, BIO_NOCLOSE));
     if (SSL_accept(ssl) != 1)
     {

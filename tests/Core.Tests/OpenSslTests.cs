@@ -131,6 +131,28 @@ namespace Core.Tests
                 Assert.Throws<OpenSslAlertException>(() => Echo(server, client, "x"));
                 Assert.True(clientWithCertificate.LoadCertificate(File("client.crt"), File("client.key")));
                 Assert.Equal("signed", Echo(server, clientWithCertificate, "signed"));
+
+                // A client refused in the handshake is not handed out; the next one is.
+                int port = TestNetwork.FreePort();
+                string portText = port.ToString(CultureInfo.InvariantCulture);
+                var blockingServer = new OpenSslBlockingServer(server, port);
+                blockingServer.StartServerLoop();
+                try
+                {
+                    Assert.Throws<OpenSslAlertException>(() => new OpenSslStream("127.0.0.1", portText, client));
+                    using (var stream = new OpenSslStream("127.0.0.1", portText, clientWithCertificate))
+                    {
+                        Write(stream, "next");
+                        using (NetStreamBase accepted = TestNetwork.Within(() => blockingServer.GetConnection()))
+                        {
+                            Assert.Equal("next", Read(accepted, 4));
+                        }
+                    }
+                }
+                finally
+                {
+                    blockingServer.Stop();
+                }
             }
         }
 

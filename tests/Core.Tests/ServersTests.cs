@@ -32,16 +32,32 @@ namespace Core.Tests
                 Assert.Equal("second", one.Next());
                 Assert.Equal("second", two.Next());
 
+                using (var late = new PushClient(port))
+                {
+                    Assert.Equal("first ü", late.Next());
+                    // A client that ends its sending side is let go by the server.
+                    late.Shutdown();
+                    Assert.Null(late.Next());
+                }
+
+                // Clients that close before or while they are taken in are dropped, so Stop does not
+                // reach their closed sockets.
+                for (int i = 0; i < 5; i++)
+                {
+                    using (var gone = new PushClient(port))
+                    {
+                        gone.Shutdown();
+                        // The initial message may come before the server sees the close.
+                        string message = gone.Next();
+                        Assert.Null(message == "first ü" ? gone.Next() : message);
+                    }
+                }
+
                 one.Dispose();
                 for (int i = 0; i < 3; i++)
                 {
                     server.PushString("third " + i);
                     Assert.Equal("third " + i, two.Next());
-                }
-
-                using (var late = new PushClient(port))
-                {
-                    Assert.Equal("first ü", late.Next());
                 }
 
                 server.Stop();
@@ -115,7 +131,9 @@ namespace Core.Tests
                     Assert.Equal(HttpStatusCode.NotFound, missing.StatusCode);
                     Assert.Equal("NotFound (404) - Requested path: /nothing", missing.Content.ReadAsStringAsync().Result);
 
-                    Assert.Equal(HttpStatusCode.InternalServerError, TestNetwork.Within(() => client.GetAsync("/fail").Result).StatusCode);
+                    HttpResponseMessage fail = TestNetwork.Within(() => client.GetAsync("/fail").Result);
+                    Assert.Equal(HttpStatusCode.InternalServerError, fail.StatusCode);
+                    Assert.Equal("InternalServerError (500) - Requested path: /fail", fail.Content.ReadAsStringAsync().Result);
                     HttpResponseMessage teapot = TestNetwork.Within(() => client.GetAsync("/teapot").Result);
                     Assert.Equal(418, (int)teapot.StatusCode);
                     Assert.Equal("I'm a teapot", teapot.ReasonPhrase);
@@ -181,6 +199,11 @@ namespace Core.Tests
                     buffer.AddReadedBytes(count);
                 }
                 return message;
+            }
+
+            public void Shutdown()
+            {
+                socket.Shutdown(SocketShutdown.Send);
             }
 
             public void Dispose()

@@ -108,7 +108,7 @@ namespace Core.Networking.OpenSsl
         Log.Instance.LogWarning("[BaseOpenSslSocketServer:EndAcceptSocket]: {0}", e.Message);
         // A failed accept still re-arms the listener so one bad client does not end the accept
         // loop.
-        listener.BeginAcceptSocket(OnConnectionHandler, null);
+        AcceptNext();
         return;
       }
       catch (Exception e) when (e is ObjectDisposedException || e is SocketException)
@@ -122,39 +122,55 @@ namespace Core.Networking.OpenSsl
       // AtTheBeginning queues the next accept before this connection is handled, so clients are
       // served concurrently on pool threads.
       if (acceptSocketStrategy == BeginAcceptSocketStrategy.AtTheBeginning)
-        listener.BeginAcceptSocket(OnConnectionHandler, null);
+        AcceptNext();
 
       //create secure stream
       try
       {
         // The raw socket handle is narrowed to int for the native call; on 64-bit the handle value
-        // must fit in 32 bits. The native stream owns the descriptor from here and closes it, so
+        // must fit in 32 bits. The native side owns the descriptor from here and closes it, so
         // the Socket must no longer close it when it is collected.
-        var secureStream = new OpenSslStream(sslContext.GetSslSocketStream((int) socket.Handle));
+        IntPtr sslStream = sslContext.GetSslSocketStream((int) socket.Handle);
         socket.SafeHandle.SetHandleAsInvalid();
-        // The handler owns the stream from here and disposes it, possibly on another thread.
-        OnHandleConnection(secureStream);
+        // The native side gives no stream when the handshake fails; that client is not handed on.
+        if (sslStream == IntPtr.Zero)
+          Log.Instance.LogError("[BaseOpenSslSocketServer:GetSslSocketStream]: {0}", DllImport.Instance.OpenSslStreamGetLastOpenSslError());
+        else
+          // The handler owns the stream from here and disposes it, possibly on another thread.
+          OnHandleConnection(new OpenSslStream(sslStream));
       }
       catch (OpenSslAlertException e)
       {
+        // Logged only: this runs on a pool thread, where a rethrow would end the process, and the
+        // AtTheEnd re-arm below must still run.
         Log.Instance.LogError("[BaseOpenSslSocketServer:OpenSslAlertException]: {0}, AlertDescription: {1}",
                               e.Message, e.AlertDescription);
-        // Rethrowing skips the AtTheEnd re-arm below, so under that strategy a failed handshake
-        // stops further accepts.
-        throw;
       }
       catch (InvalidPeerCertifcateException e)
       {
         Log.Instance.LogError("[BaseOpenSslSocketServer:InvalidPeerCertificateException]: {0}, VerifyFailReason: {1}",
                               e.Message, e.VerifyFailReason);
-        
-        throw;
       }
 
       // AtTheEnd serves one connection at a time: the next accept is queued only after this one
-      // has been handled without an exception.
+      // has been handled.
       if (acceptSocketStrategy == BeginAcceptSocketStrategy.AtTheEnd)
+        AcceptNext();
+    }
+
+    /// <summary>
+    /// Queues the next accept; a listener that Stop() closed meanwhile throws
+    /// InvalidOperationException, which ends the loop.
+    /// </summary>
+    private void AcceptNext()
+    {
+      try
+      {
         listener.BeginAcceptSocket(OnConnectionHandler, null);
+      }
+      catch (InvalidOperationException)
+      {
+      }
     }
 
     #endregion

@@ -65,7 +65,7 @@ namespace Core.Networking.Servers
 			catch (SocketException e) when (e.SocketErrorCode != SocketError.OperationAborted)
 			{
 				Log.Instance.LogWarning("[BaseSocketServer:EndAcceptSocket]: {0}", e.Message);
-				listener.BeginAcceptSocket(OnConnectionHandler, null);
+				AcceptNext();
 				return;
 			}
 			catch (Exception e) when (e is ObjectDisposedException || e is SocketException)
@@ -75,12 +75,27 @@ namespace Core.Networking.Servers
 			}
 
 			if (acceptSocketStrategy == BeginAcceptSocketStrategy.AtTheBeginning)
-				listener.BeginAcceptSocket(OnConnectionHandler, null);
+				AcceptNext();
 
 			OnHandleConnection(socket);
 
 			if (acceptSocketStrategy == BeginAcceptSocketStrategy.AtTheEnd)
+				AcceptNext();
+		}
+
+		/// <summary>
+		/// Queues the next accept; a listener that Stop() closed meanwhile throws
+		/// InvalidOperationException, which ends the loop.
+		/// </summary>
+		private void AcceptNext()
+		{
+			try
+			{
 				listener.BeginAcceptSocket(OnConnectionHandler, null);
+			}
+			catch (InvalidOperationException)
+			{
+			}
 		}
 
 		public enum BeginAcceptSocketStrategy

@@ -24,7 +24,7 @@ namespace Core.Networking.Servers
 		{
 			this.connection = clientSocket;
 			// Incoming data is only received once and never read back here, so a single receive
-			// mainly surfaces a peer close or reset as an error.
+			// mainly surfaces a peer close or reset.
 			var buffer = new SocketBuffer();
 			buffer.OnMessageReceived += message =>
 			{
@@ -37,7 +37,7 @@ namespace Core.Networking.Servers
 			try
 			{
 				// Starting the receive in the constructor means a dead socket can raise OnStopped
-				// before the caller has subscribed to it.
+				// before the caller has subscribed to it; the caller checks Stopped after subscribing.
 				this.connection.BeginReceive(buffer.Buffer, buffer.ReadedBytes, buffer.Buffer.Length - buffer.ReadedBytes,
 					SocketFlags.None, OnReceive, buffer);
 			}
@@ -81,10 +81,10 @@ namespace Core.Networking.Servers
 			try
 			{
 				var message = new SocketMessage(data, header);
-				// Header and body go out as two separate BeginSend calls, and the header send is
-				// fixed at 25 bytes.
-				connection.BeginSend(message.Header.Header, 0, 25, SocketFlags.None, OnSend, null);
-				connection.BeginSend(message.Data, 0, message.DataLength, SocketFlags.None, OnSend, null);
+				// Header and body go out in one BeginSend, so a push from another thread cannot come
+				// between them; the header part is fixed at 25 bytes.
+				connection.BeginSend(new List<ArraySegment<byte>> { new ArraySegment<byte>(message.Header.Header, 0, 25),
+					new ArraySegment<byte>(message.Data, 0, message.DataLength) }, SocketFlags.None, OnSend, null);
 			}
 			catch (SocketException ex)
 			{
@@ -101,7 +101,11 @@ namespace Core.Networking.Servers
 		{
 			try
 			{
-				connection.EndReceive(res);
+				// Zero bytes means the client closed its side.
+				if (connection.EndReceive(res) == 0)
+				{
+					Disconnedted();
+				}
 			}
 			catch (SocketException ex)
 			{
@@ -133,20 +137,36 @@ namespace Core.Networking.Servers
 
 		/// <summary>
 		/// Guarded by syncRoot and alreadyStopped so concurrent failures from receive and send
-		/// callbacks close the socket and raise OnStopped only once.
+		/// callbacks close the socket and raise OnStopped only once. OnStopped is raised outside
+		/// the lock, since its listener takes the server's lock.
 		/// </summary>
 		private void Disconnedted()
 		{
 			lock (syncRoot)
 			{
-				if (!alreadyStopped)
+				if (alreadyStopped)
 				{
-					alreadyStopped = true;
-					connection.Close();
-					if (OnStopped != null)
-					{
-						OnStopped(this, new EventArgs());
-					}
+					return;
+				}
+				alreadyStopped = true;
+				connection.Close();
+			}
+			if (OnStopped != null)
+			{
+				OnStopped(this, new EventArgs());
+			}
+		}
+
+		/// <summary>
+		/// True once the connection has failed or closed, even before anyone listened to OnStopped.
+		/// </summary>
+		public bool Stopped
+		{
+			get
+			{
+				lock (syncRoot)
+				{
+					return alreadyStopped;
 				}
 			}
 		}

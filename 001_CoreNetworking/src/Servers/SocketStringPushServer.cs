@@ -58,7 +58,7 @@ namespace Core.Networking.Servers
 			{
 				connections.Add(pushConnection);
 			}
-			pushConnection.OnStopped += (s, e) =>
+			EventHandler onStopped = (s, e) =>
 			{
 				lock (syncRoot)
 				{
@@ -68,6 +68,12 @@ namespace Core.Networking.Servers
 					connections.Remove(s as SocketPushConnectionHandler);
 				}
 			};
+			pushConnection.OnStopped += onStopped;
+			// A client that failed or closed before the subscription raised OnStopped unheard.
+			if (pushConnection.Stopped)
+			{
+				onStopped(pushConnection, EventArgs.Empty);
+			}
 			// A new client gets the stored message right away; a null or empty initial message
 			// sends nothing.
 			if (!string.IsNullOrEmpty(initialMessage))

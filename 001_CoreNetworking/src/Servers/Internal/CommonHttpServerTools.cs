@@ -63,8 +63,10 @@ namespace Core.Networking.Servers.Internal
 				}
 				_extendedLogger.LogError(HttpServerExtendedLoggingLevel.AllExceptionsDetails,
 					"General error: {0} (responding with InternalServerError) on Thread: {1}", e.Message, ThreadId);
-				// Any other exception becomes a 500 whose body holds the full exception text.
-				return DefaultHttpServerResponseHelper.GetSimpleResponse(HttpStatusCode.InternalServerError, e.ToString());
+				// Any other exception becomes a 500 whose body names only the status and path; the
+				// exception stays in the log.
+				return DefaultHttpServerResponseHelper.GetSimpleResponse(HttpStatusCode.InternalServerError,
+					BuildBodyMessageUsingHttpStatus(HttpStatusCode.InternalServerError, request));
 			}
 			return null;
 		}

@@ -18,8 +18,9 @@ namespace Core.Networking.Servers.Internal
 				serverResponse.Headers = new Dictionary<string, string>();
 			}
 			serverResponse.Headers["Server"] = "SimpleHTTPServer";
-			// The "r" format writes the RFC 1123 pattern used in HTTP dates.
-			serverResponse.Headers["Date"] = DateTime.Now.ToString("r");
+			// The "r" format writes the RFC 1123 pattern used in HTTP dates; it labels the time GMT
+			// without converting it, so the time must be UTC.
+			serverResponse.Headers["Date"] = DateTime.UtcNow.ToString("r");
 			// Every reply asks the client to close the connection after it.
 			serverResponse.Headers["Connection"] = "Close";
 		}

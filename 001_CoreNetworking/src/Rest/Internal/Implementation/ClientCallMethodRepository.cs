@@ -23,11 +23,11 @@ namespace Core.Networking.Rest.Internal.Implementation {
 				}
 			}
 
-			serviceName = serviceDesc.ServicePath;
-
 			// Read outside the lock: the method table is filled completely before the descriptor
-			// enters the map. An unknown method returns false, but serviceName is still set.
-			return serviceDesc.Methods.TryGetValue( mi, out methodCallInfo );
+			// enters the map. An unknown method returns false with serviceName null.
+			bool found = serviceDesc.Methods.TryGetValue( mi, out methodCallInfo );
+			serviceName = found ? serviceDesc.ServicePath : null;
+			return found;
 		}
 
 		private void AnalyzeInterface ( System.Type serviceType, out ServiceDesc serviceDesc ) {
