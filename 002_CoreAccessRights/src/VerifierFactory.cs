@@ -58,7 +58,7 @@ namespace Core.AccessRights
         /// </summary>
         private IVerifierCreator GetCreator(string name)
         {
-            IVerifierCreator creator = creators[name] as IVerifierCreator;
+            IVerifierCreator creator = name == null ? null : creators[name] as IVerifierCreator;
             if (creator != null)
                 return creator;
 
@@ -78,7 +78,8 @@ namespace Core.AccessRights
 
         public IAccessVerifier CreateVerifier(Node start)
         {
-            string name = start.Attribute(XmlTools.ID_ATTRIBUTE).GetString();
+            ValueNode id = start.Attribute(XmlTools.ID_ATTRIBUTE);
+            string name = id == null ? null : id.GetString();
             return GetCreator(name).Create(start);
         }
 

@@ -22,6 +22,17 @@ namespace Core.Tests
   <AccessRight id='Open'><Verifier id='AllowVerifier'/></AccessRight>
   <AccessRight id='Close'><Verifier id='DenyVerifier'></Verifier></AccessRight>
   <AccessRight id='Typo'><Verifier id='NoSuchVerifier'/></AccessRight>
+  <AccessRight id='NoId'><Verifier/></AccessRight>
+  <AccessRight id='AnyOf'>
+    <Verifier id='OrVerifier'>
+      <Verifier id='SimpleStringVerifier'>
+        <Param id='1'><Expression>Amount</Expression></Param>
+        <Param id='2'><Relation>start</Relation></Param>
+        <Param id='3'><Constant>1</Constant></Param>
+      </Verifier>
+      <Verifier id='AllowVerifier'/>
+    </Verifier>
+  </AccessRight>
   <AccessRight id='Supervise'><Verifier id='VerifyByOtherUserVerifier'/></AccessRight>
   <AccessRight id='Confirm'><Verifier id='AskForConfirmationVerifier'/></AccessRight>
   <AccessRight id='Broken'>
@@ -89,6 +100,9 @@ namespace Core.Tests
             Assert.Same(details, manager.HasRight(new Right("Open")));
             Assert.Equal("Access denied.", Assert.Throws<SecurityException>(() => manager.HasRight(new Right("Close"))).Message);
             Assert.Throws<SecurityException>(() => manager.HasRight(new Right("Typo")));
+            Assert.Throws<SecurityException>(() => manager.HasRight(new Right("NoId")));
+            // A string relation on a non-string value refuses that branch, and the next one grants.
+            Assert.Same(details, manager.HasRight(new Right("AnyOf", 1m)));
 
             Assert.Same(details, manager.HasRight(new Right("Refund", 100.5m, "Annabel", "X-1")));
             Assert.Same(details, manager.HasRight(new Right("Refund", 10m, "Bob", "R-12")));

@@ -22,7 +22,7 @@ namespace Core.AccessRights.Verifiers
         private static readonly string MULTIPLE_CONSTANTS = "Verifier[id='RegExpStringVerifier']/param[type='constant'] > 1";
 
         /// <summary>
-        /// These fields are shared state for one build. The reader path resets two of them first.
+        /// These fields are shared state for one build. Both paths reset two of them first.
         /// The creator is a single shared instance, so builds must not overlap.
         /// </summary>
         private IPropertyAccessor paramAccessor;
@@ -31,10 +31,14 @@ namespace Core.AccessRights.Verifiers
 
         public IAccessVerifier Create(Node node)
         {
+            regex = null;
+            paramAccessor = null;
             foreach (ValueNode param in node.Nodes(XmlTools.PARAM_NODE))
             {
+                currentParam = param.Attribute(XmlTools.ID_ATTRIBUTE).GetString();
                 NewParam(param.Attribute(XmlTools.TYPE_ATTRIBUTE).GetString(), param.GetString());
             }
+            currentParam = null;
 
             return new RegExpStringVerifier(paramAccessor, regex);
         }

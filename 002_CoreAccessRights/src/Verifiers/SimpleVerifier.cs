@@ -65,7 +65,7 @@ namespace Core.AccessRights.Verifiers
             }
 
             // String comparisons cast both values to string. A non-string value throws
-            // InvalidCastException, which Verify does not catch.
+            // InvalidCastException, which Verify turns into a refusal.
             return compareType.StringCompare((string) param1.Get(right), (string) param2.Get(right));
         }
 
@@ -92,7 +92,7 @@ namespace Core.AccessRights.Verifiers
             {
                 throw new SecurityException(right, EnglishResources.GetString("Core.AccessRights.Verifiers.ConditionNotMet", ToString()));
             }
-            catch (ArgumentException ae)
+            catch (Exception ae) when (ae is ArgumentException || ae is InvalidCastException)
             {
                 Log.Instance.LogWarning("AccessRights verification definition error: {0}", ae.Message);
                 throw new SecurityException(right, EnglishResources.GetString("Core.AccessRights.Verifiers.PropertyAccessError", ae.Message));

@@ -47,6 +47,7 @@ namespace Core.AccessRights.Verifiers
 
       foreach (Node n in node.Nodes(XmlTools.PARAM_NODE))
       {
+        currentParam = n.Attribute(XmlTools.ID_ATTRIBUTE).GetString();
         NewParam(n.Attribute(XmlTools.TYPE_ATTRIBUTE).GetString(),
                  ((ValueNode) n).GetString());
       }
