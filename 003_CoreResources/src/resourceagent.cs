@@ -104,10 +104,11 @@ namespace Core.Resources
         {
             result = result = GetStringOrNullInternal(id, ResourceCheck.Local, Assembly.GetCallingAssembly(), _currentCulture);
             // An empty text is returned without formatting and still counts as found; only null
-            // makes the method return false.
+            // makes the method return false. Values are formatted in the culture of the text, a
+            // neutral one through its specific culture, as GetFormattedStringInternal does.
             if (!string.IsNullOrEmpty(result))
             {
-                result = string.Format(result, values);
+                result = string.Format(GetSpecificCulture(_currentCulture), result, values);
             }
             return result != null;
         }
@@ -117,7 +118,7 @@ namespace Core.Resources
             result = result = GetStringOrNullInternal(id, ResourceCheck.Local, Assembly.GetCallingAssembly(), cultureInfo);
             if (!string.IsNullOrEmpty(result))
             {
-                result = string.Format(result, values);
+                result = string.Format(GetSpecificCulture(cultureInfo), result, values);
             }
             return result != null;
         }
@@ -128,7 +129,7 @@ namespace Core.Resources
             result = result = GetStringOrNullInternal(id, ResourceCheck.Global, Assembly.Load(assemblyName), _currentCulture);
             if (!string.IsNullOrEmpty(result))
             {
-                result = string.Format(result, values);
+                result = string.Format(GetSpecificCulture(_currentCulture), result, values);
             }
             return result != null;
         }
@@ -139,7 +140,7 @@ namespace Core.Resources
             result = result = GetStringOrNullInternal(id, ResourceCheck.Global, Assembly.Load(assemblyName), cultureInfo);
             if (!string.IsNullOrEmpty(result))
             {
-                result = string.Format(result, values);
+                result = string.Format(GetSpecificCulture(cultureInfo), result, values);
             }
             return result != null;
         }

@@ -77,8 +77,8 @@ namespace Core.Tests
             Assert.Equal("Hello Cy", manager.GetStringUnchecked(CultureInfo.InvariantCulture, "Core.Tests", "Greeting", "Cy"));
 
             string found;
-            Assert.True(manager.TryGetString(out found, new CultureInfo("de"), "Core.Tests.Greeting", "Bob"));
-            Assert.Equal("Hallo Bob", found);
+            Assert.True(manager.TryGetString(out found, new CultureInfo("de"), "Core.Tests.Greeting", 1.5));
+            Assert.Equal("Hallo 1,5", found);
             Assert.False(manager.TryGetString(out found, CultureInfo.InvariantCulture, "Core.Tests.Missing"));
             Assert.Throws<ArgumentOutOfRangeException>(() => manager.GetString(CultureInfo.InvariantCulture, "Other.Assembly.Greeting"));
 
@@ -91,6 +91,8 @@ namespace Core.Tests
 
                 manager.ChangeCurrentCulture(German);
                 Assert.Equal("Hallo Dee", manager.GetString("Core.Tests.Greeting", "Dee"));
+                Assert.True(manager.TryGetString(out found, "Core.Tests.Greeting", 2.5));
+                Assert.Equal("Hallo 2,5", found);
                 var title = new ResString("Core.Tests.Title");
                 Assert.Equal("Title", title.ResId);
                 Assert.Equal("Titel", title.GetText());
