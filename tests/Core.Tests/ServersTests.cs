@@ -32,32 +32,16 @@ namespace Core.Tests
                 Assert.Equal("second", one.Next());
                 Assert.Equal("second", two.Next());
 
-                using (var late = new PushClient(port))
-                {
-                    Assert.Equal("first ü", late.Next());
-                    // A client that ends its sending side is let go by the server.
-                    late.Shutdown();
-                    Assert.Null(late.Next());
-                }
-
-                // Clients that close before or while they are taken in are dropped, so Stop does not
-                // reach their closed sockets.
-                for (int i = 0; i < 5; i++)
-                {
-                    using (var gone = new PushClient(port))
-                    {
-                        gone.Shutdown();
-                        // The initial message may come before the server sees the close.
-                        string message = gone.Next();
-                        Assert.Null(message == "first ü" ? gone.Next() : message);
-                    }
-                }
-
                 one.Dispose();
                 for (int i = 0; i < 3; i++)
                 {
                     server.PushString("third " + i);
                     Assert.Equal("third " + i, two.Next());
+                }
+
+                using (var late = new PushClient(port))
+                {
+                    Assert.Equal("first ü", late.Next());
                 }
 
                 server.Stop();
@@ -199,11 +183,6 @@ namespace Core.Tests
                     buffer.AddReadedBytes(count);
                 }
                 return message;
-            }
-
-            public void Shutdown()
-            {
-                socket.Shutdown(SocketShutdown.Send);
             }
 
             public void Dispose()

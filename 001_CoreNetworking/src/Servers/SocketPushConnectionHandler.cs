@@ -70,6 +70,11 @@ namespace Core.Networking.Servers
 				// runs in finally even if reading the endpoint or Shutdown throws.
 				connection.Shutdown(SocketShutdown.Send);
 			}
+			catch (ObjectDisposedException)
+			{
+				// The client closed at the same moment and its socket is closed already; the
+				// server's other connections and its listener must still be stopped.
+			}
 			finally
 			{
 				connection.Close();
