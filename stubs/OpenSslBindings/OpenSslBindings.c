@@ -1,7 +1,7 @@
 /*
  * OpenSslBindings: a replacement for the maker's native library that Core.Networking's OpenSsl
  * classes call (DllImport "OpenSslBindings64"), written over Debian's libssl from the C#
- * declarations in DllImport.x64.cs and their callers. Built by gcc as libOpenSslBindings64.so.
+ * declarations in DllImportCallsX64.cs and their callers. Built by gcc as libOpenSslBindings64.so.
  *
  * A context is an SSL_CTX. A stream is an SSL BIO: on the client an SSL BIO over a connect BIO,
  * on the server an SSL BIO over an accepted socket whose descriptor it owns from then on: the

@@ -4,118 +4,118 @@ using System.Text;
 namespace Core.Networking.OpenSsl
 {
   /// <summary>
-  /// Binds every call to the 64-bit native library; the members hide same-named ones with new, and
-  /// the public methods are thin wrappers that satisfy IDllImportCalls.
+  /// Binds every call to the 64-bit native library; the public methods are thin wrappers that
+  /// satisfy IDllImportCalls.
   /// </summary>
   internal class DllImportCallsX64 : IDllImportCalls
   {
     [DllImport("OpenSslBindings64", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-    internal new static extern System.IntPtr ossl_CreateSslClientContext();
+    internal static extern System.IntPtr ossl_CreateSslClientContext();
 
     [DllImport("OpenSslBindings64", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-    internal new static extern void ossl_SetVerifyServerCertificate(System.IntPtr sslClientContext, bool verifyCertificate);
+    internal static extern void ossl_SetVerifyServerCertificate(System.IntPtr sslClientContext, bool verifyCertificate);
 
     [DllImport("OpenSslBindings64", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-    internal new static extern System.IntPtr ossl_FreeSslContext(System.IntPtr context);
+    internal static extern System.IntPtr ossl_FreeSslContext(System.IntPtr context);
 
     [DllImport("OpenSslBindings64", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-    internal new static extern bool ossl_LoadVerifyLocation(System.IntPtr sslContext, string caFile);
+    internal static extern bool ossl_LoadVerifyLocation(System.IntPtr sslContext, string caFile);
 
     [DllImport("OpenSslBindings64", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-    internal new static extern bool ossl_LoadCertificate(System.IntPtr stream, string cert, string key);
+    internal static extern bool ossl_LoadCertificate(System.IntPtr stream, string cert, string key);
 
     [DllImport("OpenSslBindings64", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-    internal new static extern bool ossl_LoadCertificateWithPassword(System.IntPtr stream, string cert, string key, string pass);
+    internal static extern bool ossl_LoadCertificateWithPassword(System.IntPtr stream, string cert, string key, string pass);
 
     [DllImport("OpenSslBindings64", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-    internal new static extern bool ossl_LoadCertificateFromMemory(System.IntPtr stream, byte[] cert, byte[] key);
+    internal static extern bool ossl_LoadCertificateFromMemory(System.IntPtr stream, byte[] cert, byte[] key);
 
     [DllImport("OpenSslBindings64", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-    internal new static extern void ossl_SetPasswordForPrivateKey(System.IntPtr sslContext, System.IntPtr password);
+    internal static extern void ossl_SetPasswordForPrivateKey(System.IntPtr sslContext, System.IntPtr password);
   
     [DllImport("OpenSslBindings64", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-    internal new static extern bool ossl_AddTrustedCaCert(System.IntPtr sslContext, byte[] cert);
+    internal static extern bool ossl_AddTrustedCaCert(System.IntPtr sslContext, byte[] cert);
 
     [DllImport("OpenSslBindings64", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Ansi)]
-    internal new static extern bool ossl_AddExtraChainCert(System.IntPtr sslContext, byte[] cert);
+    internal static extern bool ossl_AddExtraChainCert(System.IntPtr sslContext, byte[] cert);
   
     /// <summary>
     /// No calling convention is set here, so the platform default applies instead of Cdecl as on
     /// the other imports; on x64 there is only one convention, so this has no effect in this class.
     /// </summary>
     [DllImport("OpenSslBindings64", CharSet = CharSet.Ansi)]
-    internal new static extern void ossl_InitOpenSslLib();
+    internal static extern void ossl_InitOpenSslLib();
 
     /// <summary>
     /// No CharSet is given, so the string marshals with the default, which is ANSI on .NET
     /// Framework.
     /// </summary>
     [DllImport("OpenSslBindings64", CallingConvention = CallingConvention.Cdecl)]
-    internal new static extern void ossl_SetClientCertificateRequired(System.IntPtr context, string caFilePath);
+    internal static extern void ossl_SetClientCertificateRequired(System.IntPtr context, string caFilePath);
 
     [DllImport("OpenSslBindings64", CallingConvention = CallingConvention.Cdecl)]
-    internal new static extern System.IntPtr ossl_CreateSslServerContext();
+    internal static extern System.IntPtr ossl_CreateSslServerContext();
 
     /// <summary>
     /// The socket is passed as a 32-bit int, matching the cast made by the server before the call.
     /// </summary>
     [DllImport("OpenSslBindings64", CallingConvention = CallingConvention.Cdecl)]
-    internal new static extern System.IntPtr ossl_GetSslSocketStream(System.IntPtr context, int socket);
+    internal static extern System.IntPtr ossl_GetSslSocketStream(System.IntPtr context, int socket);
 
     /// <summary>
     /// The whole managed array is marshalled with offset and length passed separately; the native
     /// side must keep offset plus length within the array bounds.
     /// </summary>
     [DllImport("OpenSslBindings64", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)]
-    internal new static extern void ossl_Write(System.IntPtr stream, byte[] data, int offset, int length);
+    internal static extern void ossl_Write(System.IntPtr stream, byte[] data, int offset, int length);
 
     /// <summary>
     /// The returned int is the native read result; callers decide how to treat zero or negative
     /// values.
     /// </summary>
     [DllImport("OpenSslBindings64", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)]
-    internal new static extern int ossl_Read(System.IntPtr stream, byte[] data, int offset, int length);
+    internal static extern int ossl_Read(System.IntPtr stream, byte[] data, int offset, int length);
 
     [DllImport("OpenSslBindings64", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)]
-    internal new static extern System.IntPtr ossl_GetLastOpenSslError();
+    internal static extern System.IntPtr ossl_GetLastOpenSslError();
 
     [DllImport("OpenSslBindings64", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)]
-    internal new static extern void ossl_FreeSslBio(System.IntPtr context);
+    internal static extern void ossl_FreeSslBio(System.IntPtr context);
 
     /// <summary>
     /// Native bool returns marshal as a 4-byte Win32 BOOL by default, so the native functions must
     /// return an int-sized value.
     /// </summary>
     [DllImport("OpenSslBindings64", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)]
-    internal new static extern bool ossl_SetSslStreamBlockingEnabled(System.IntPtr stream, bool blockingMode);
+    internal static extern bool ossl_SetSslStreamBlockingEnabled(System.IntPtr stream, bool blockingMode);
   
     [DllImport("OpenSslBindings64", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)]
-    internal new static extern bool ossl_SetSslStremReceiveTimeout(System.IntPtr stream, int timeout);
+    internal static extern bool ossl_SetSslStremReceiveTimeout(System.IntPtr stream, int timeout);
   
     [DllImport("OpenSslBindings64", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)]
-    internal new static extern bool ossl_SetSslStremSendTimeout(System.IntPtr stream, int timeout);
+    internal static extern bool ossl_SetSslStremSendTimeout(System.IntPtr stream, int timeout);
 
     [DllImport("OpenSslBindings64", CallingConvention = CallingConvention.Cdecl)]
-    internal new static extern System.IntPtr ossl_Flush(System.IntPtr stream);
+    internal static extern System.IntPtr ossl_Flush(System.IntPtr stream);
   
     [DllImport("OpenSslBindings64", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)]
-    internal new static extern System.IntPtr ossl_CreateSslStream(System.IntPtr sslContext);
+    internal static extern System.IntPtr ossl_CreateSslStream(System.IntPtr sslContext);
 
     [DllImport("OpenSslBindings64", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)]
-    internal new static extern System.IntPtr ossl_GetSslFromBio(System.IntPtr sslStream);
+    internal static extern System.IntPtr ossl_GetSslFromBio(System.IntPtr sslStream);
 
     [DllImport("OpenSslBindings64", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)]
-    internal new static extern bool ossl_SslStreamSetConnectData(System.IntPtr sslContext, string host, string port);
+    internal static extern bool ossl_SslStreamSetConnectData(System.IntPtr sslContext, string host, string port);
   
     /// <summary>
     /// verifyResult and alertNumber are passed by reference so the native side can report the
     /// certificate verification code and TLS alert number after a failed connect.
     /// </summary>
     [DllImport("OpenSslBindings64", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)]
-    internal new static extern bool ossl_SslStreamConnect(System.IntPtr sslStream, System.IntPtr ssl, ref long verifyResult, ref int alertNumber);
+    internal static extern bool ossl_SslStreamConnect(System.IntPtr sslStream, System.IntPtr ssl, ref long verifyResult, ref int alertNumber);
   
     [DllImport("OpenSslBindings64", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)]
-    internal new static extern bool ossl_SslStreamVerification(System.IntPtr sslStream, System.IntPtr ssl, ref long verifyResult);
+    internal static extern bool ossl_SslStreamVerification(System.IntPtr sslStream, System.IntPtr ssl, ref long verifyResult);
 
 
     public System.IntPtr OpenSslClientContextCreateSslClientContext()
