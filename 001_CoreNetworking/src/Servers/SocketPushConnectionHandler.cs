@@ -44,11 +44,11 @@ namespace Core.Networking.Servers
 			catch (SocketException ex)
 			{
 				LogSocketException(ex);
-				Disconnedted();
+				Disconnected();
 			}
 			catch (ObjectDisposedException)
 			{
-				Disconnedted();
+				Disconnected();
 			}
 		}
 
@@ -87,18 +87,18 @@ namespace Core.Networking.Servers
 			{
 				var message = new SocketMessage(data, header);
 				// Header and body go out in one BeginSend, so a push from another thread cannot come
-				// between them; the header part is fixed at 25 bytes.
-				connection.BeginSend(new List<ArraySegment<byte>> { new ArraySegment<byte>(message.Header.Header, 0, 25),
+				// between them.
+				connection.BeginSend(new List<ArraySegment<byte>> { new ArraySegment<byte>(message.Header.Header, 0, SocketMessageHeader.Size),
 					new ArraySegment<byte>(message.Data, 0, message.DataLength) }, SocketFlags.None, OnSend, null);
 			}
 			catch (SocketException ex)
 			{
 				LogSocketException(ex);
-				Disconnedted();
+				Disconnected();
 			}
 			catch (ObjectDisposedException)
 			{
-				Disconnedted();
+				Disconnected();
 			}
 		}
 
@@ -109,17 +109,17 @@ namespace Core.Networking.Servers
 				// Zero bytes means the client closed its side.
 				if (connection.EndReceive(res) == 0)
 				{
-					Disconnedted();
+					Disconnected();
 				}
 			}
 			catch (SocketException ex)
 			{
 				LogSocketException(ex);
-				Disconnedted();
+				Disconnected();
 			}
 			catch (ObjectDisposedException)
 			{
-				Disconnedted();
+				Disconnected();
 			}
 		}
 
@@ -132,11 +132,11 @@ namespace Core.Networking.Servers
 			catch (SocketException ex)
 			{
 				LogSocketException(ex);
-				Disconnedted();
+				Disconnected();
 			}
 			catch (ObjectDisposedException)
 			{
-				Disconnedted();
+				Disconnected();
 			}
 		}
 
@@ -145,7 +145,7 @@ namespace Core.Networking.Servers
 		/// callbacks close the socket and raise OnStopped only once. OnStopped is raised outside
 		/// the lock, since its listener takes the server's lock.
 		/// </summary>
-		private void Disconnedted()
+		private void Disconnected()
 		{
 			lock (syncRoot)
 			{
