@@ -102,7 +102,7 @@ namespace Core.Resources
 
         public bool TryGetString(out string result, string id, params object [] values)
         {
-            result = result = GetStringOrNullInternal(id, ResourceCheck.Local, Assembly.GetCallingAssembly(), _currentCulture);
+            result = GetStringOrNullInternal(id, ResourceCheck.Local, Assembly.GetCallingAssembly(), _currentCulture);
             // An empty text is returned without formatting and still counts as found; only null
             // makes the method return false. Values are formatted in the culture of the text, a
             // neutral one through its specific culture, as GetFormattedStringInternal does.
@@ -115,7 +115,7 @@ namespace Core.Resources
 
         public bool TryGetString(out string result, CultureInfo cultureInfo, string id, params object [] values)
         {
-            result = result = GetStringOrNullInternal(id, ResourceCheck.Local, Assembly.GetCallingAssembly(), cultureInfo);
+            result = GetStringOrNullInternal(id, ResourceCheck.Local, Assembly.GetCallingAssembly(), cultureInfo);
             if (!string.IsNullOrEmpty(result))
             {
                 result = string.Format(GetSpecificCulture(cultureInfo), result, values);
@@ -126,7 +126,7 @@ namespace Core.Resources
         public bool TryGetStringUnchecked(out string result, string assemblyName, string resIdSuffix, params object [] values)
         {
             var id = assemblyName + "." + resIdSuffix;
-            result = result = GetStringOrNullInternal(id, ResourceCheck.Global, Assembly.Load(assemblyName), _currentCulture);
+            result = GetStringOrNullInternal(id, ResourceCheck.Global, Assembly.Load(assemblyName), _currentCulture);
             if (!string.IsNullOrEmpty(result))
             {
                 result = string.Format(GetSpecificCulture(_currentCulture), result, values);
@@ -137,7 +137,7 @@ namespace Core.Resources
         public bool TryGetStringUnchecked(out string result, CultureInfo cultureInfo, string assemblyName, string resIdSuffix, params object [] values)
         {
             var id = assemblyName + "." + resIdSuffix;
-            result = result = GetStringOrNullInternal(id, ResourceCheck.Global, Assembly.Load(assemblyName), cultureInfo);
+            result = GetStringOrNullInternal(id, ResourceCheck.Global, Assembly.Load(assemblyName), cultureInfo);
             if (!string.IsNullOrEmpty(result))
             {
                 result = string.Format(GetSpecificCulture(cultureInfo), result, values);
@@ -527,10 +527,9 @@ namespace Core.Resources
         private string context = string.Empty;
         private readonly object syncRoot = new object();
         /// <summary>
-        /// LCID 127 is the invariant culture, so this older manager always reads the invariant
-        /// resources.
+        /// This older manager always reads the invariant resources.
         /// </summary>
-        private readonly System.Globalization.CultureInfo ci = new System.Globalization.CultureInfo(127); // InvariantCulture
+        private readonly CultureInfo ci = CultureInfo.InvariantCulture;
         private readonly Dictionary<string, System.Resources.ResourceManager> resMgr = new Dictionary<string, System.Resources.ResourceManager>();
         /// <summary>
         /// Resource files are read from a "lang" folder under the current working directory.

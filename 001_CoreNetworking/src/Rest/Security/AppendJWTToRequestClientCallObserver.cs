@@ -84,7 +84,7 @@ namespace Core.Networking.Rest.Security
 
 			foreach (var dynamicClaim in dynamicClaims)
 			{
-				var value = dynamicClaim.Value((urlServiceName), (urlMethodName), (webRequest));
+				var value = dynamicClaim.Value(urlServiceName, urlMethodName, webRequest);
 				claims.Add(dynamicClaim.Key, value);
 			}
 

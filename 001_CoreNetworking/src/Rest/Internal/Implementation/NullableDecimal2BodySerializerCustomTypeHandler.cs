@@ -13,18 +13,12 @@ namespace Core.Networking.Rest.Internal.Implementation
 
 		public object CastOnDeserialization(object obj)
 		{
-			var obj2 = (decimal?)obj;
-			return !obj2.HasValue
-				? null
-				: new Decimal2?((Decimal2)obj2.GetValueOrDefault());
+			return (Decimal2?)(decimal?)obj;
 		}
 
 		public object CastOnSerialization(object obj)
 		{
-			var obj2 = (Decimal2?)obj;
-			return !obj2.HasValue
-				? null
-				: new decimal?((decimal)obj2.GetValueOrDefault());
+			return (decimal?)(Decimal2?)obj;
 		}
 	}
 }

@@ -13,18 +13,12 @@ namespace Core.Networking.Rest.Internal.Implementation
 
 		public object CastOnDeserialization(object obj)
 		{
-			var obj2 = (decimal?)obj;
-			return !obj2.HasValue
-				? null
-				: new Decimal3?((Decimal3)obj2.GetValueOrDefault());
+			return (Decimal3?)(decimal?)obj;
 		}
 
 		public object CastOnSerialization(object obj)
 		{
-			var obj2 = (Decimal3?)obj;
-			return !obj2.HasValue
-				? null
-				: new decimal?((decimal)obj2.GetValueOrDefault());
+			return (decimal?)(Decimal3?)obj;
 		}
 	}
 }

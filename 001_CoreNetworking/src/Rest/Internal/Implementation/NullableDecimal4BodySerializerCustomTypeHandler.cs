@@ -13,18 +13,12 @@ namespace Core.Networking.Rest.Internal.Implementation
 
 		public object CastOnDeserialization(object obj)
 		{
-			var obj2 = (decimal?)obj;
-			return !obj2.HasValue
-				? null
-				: new Decimal4?((Decimal4)obj2.GetValueOrDefault());
+			return (Decimal4?)(decimal?)obj;
 		}
 
 		public object CastOnSerialization(object obj)
 		{
-			var obj2 = (Decimal4?)obj;
-			return !obj2.HasValue
-				? null
-				: new decimal?((decimal)obj2.GetValueOrDefault());
+			return (decimal?)(Decimal4?)obj;
 		}
 	}
 }
