@@ -50,6 +50,24 @@ namespace Core.Tests
         }
 
         [Fact]
+        public void PushServerStopsWhileItsClientsReset()
+        {
+            // A reset caught just as Stop closes the socket must not end the process; the race
+            // needs a number of rounds to show.
+            for (int round = 0; round < 300; round++)
+            {
+                int port = TestNetwork.FreePort();
+                var server = new SocketStringPushServer(port);
+                server.StartServerLoop();
+                server.PushStringAndSetAsInitial("hi");
+                var clients = Enumerable.Range(0, 20).Select(i => new PushClient(port)).ToList();
+                clients.ForEach(c => c.Next());
+                clients.ForEach(c => c.Reset());
+                server.Stop();
+            }
+        }
+
+        [Fact]
         public void SocketBufferReadsMessagesSplitOrTogether()
         {
             byte[] stream = Frame("abc").Concat(Frame("")).Concat(Frame(new string('x', 10000))).ToArray();
@@ -183,6 +201,12 @@ namespace Core.Tests
                     buffer.AddReadedBytes(count);
                 }
                 return message;
+            }
+
+            public void Reset()
+            {
+                socket.LingerState = new LingerOption(true, 0);
+                socket.Close();
             }
 
             public void Dispose()

@@ -180,7 +180,16 @@ namespace Core.Networking.Servers
 		{
 			if (se.SocketErrorCode == SocketError.ConnectionReset)
 			{
-				var remoteEp = connection.RemoteEndPoint as IPEndPoint;
+				IPEndPoint remoteEp = null;
+				try
+				{
+					remoteEp = connection.RemoteEndPoint as IPEndPoint;
+				}
+				catch (ObjectDisposedException)
+				{
+					// Stop, or a failing call on another thread, closed the socket already; the
+					// reset is logged without its address.
+				}
 				// RemoteEndPoint may not be an IPEndPoint, so the log falls back to an empty
 				// address.
 				string ip = (remoteEp != null) ? remoteEp.Address.ToString() : "";
